@@ -1,18 +1,43 @@
 using System;
+using System.Collections.Generic;
 
 namespace AbSettingsKeeper.Interfaces
 {
-    public interface IKeyValueStore<E>  where E: ISettingEntry
+    public interface IKeyValueStore<ISettingEntry>
     {
-        /// <summary>
-        /// Set entry in XML
-        /// </summary>
-        /// <typeparam name="T">the type of object to be stored, must be Serializable</typeparam>
-        /// <param name="key">the key by which it can be referenced</param>
-        /// <param name="value">the value to be stored, needs to be Serializable</param>
-        /// <returns>true if writing successful, false otherwise</returns>
-        Boolean Set<T>(String key, T value);
+        #region String values
 
+        // Fetch methods
+        ISettingEntry GetEntry(String key);
+        ISettingEntry GetEntry(String key, String category);
+        /// <summary>
+        /// retrievel all settings whose key strings start with a certain prefix
+        /// </summary>
+        /// <param name="prefix">the prefix wanted, null for all</param>
+        /// <returns>A list of setting entries</returns>
+        List<ISettingEntry> GetEntriesThatStartWith(String pattern);
+        List<ISettingEntry> GetEntriesThatStartWith(String pattern, String category);
+        List<ISettingEntry> GetAllEntries();
+        List<ISettingEntry> GetAllEntries(String category);
+
+        // Store methods
+        Boolean SetEntry(String key, String value);
+        Boolean SetEntry(String key, String category, String value);
+        Boolean SetEntry(ISettingEntry se);
+
+        // Clear methods
+        /// <summary>
+        /// Remove an entry given its key
+        /// </summary>
+        /// <param name="key">remove the entry associated to this key</param>
+        /// <returns>true if entry was previously stored, false if it was not</returns>
+        Boolean RemoveEntry(String key);
+        Boolean RemoveEntry(ISettingEntry se);
+        Boolean ClearAllEntries();
+
+        #endregion String values
+
+        #region String based serializable objects
         /// <summary>
         /// Retrieve an entry
         /// </summary>
@@ -23,17 +48,13 @@ namespace AbSettingsKeeper.Interfaces
         T Get<T>(String key, T defaultValue);
 
         /// <summary>
-        /// retrievel all settings whose key strings start with a certain prefix
+        /// Set entry in XML
         /// </summary>
-        /// <param name="prefix">the prefix wanted, null for all</param>
-        /// <returns>A list of setting entries</returns>
-        System.Collections.Generic.List<E> GetEntriesThatStartWith(String prefix);
-
-        /// <summary>
-        /// Remove an entry given its key
-        /// </summary>
-        /// <param name="key">remove the entry associated to this key</param>
-        /// <returns>true if entry was previously stored, false if it was not</returns>
-        Boolean RemoveEntry(String key);
+        /// <typeparam name="T">the type of object to be stored, must be Serializable</typeparam>
+        /// <param name="key">the key by which it can be referenced</param>
+        /// <param name="value">the value to be stored, needs to be Serializable</param>
+        /// <returns>true if writing successful, false otherwise</returns>
+        bool Set<T>(String key, T value);
+        #endregion String based serializable objects
     }
 }
