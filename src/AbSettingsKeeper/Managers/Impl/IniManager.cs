@@ -1,7 +1,5 @@
-using AbCommons.Exceptions;
 using AbCommons.Serialization;
 using AbCommons.Tools.Application;
-using AbCommons.Tools.Logger;
 using AbSettingsKeeper.Interfaces;
 using System;
 using System.Collections.Generic;
