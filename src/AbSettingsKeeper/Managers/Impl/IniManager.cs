@@ -163,7 +163,7 @@ namespace AbSettingsKeeper.Managers.Impl
 
         public bool RemoveEntry(ISettingEntry se)
         {
-            throw new NotImplementedException();
+            return this.RemoveEntry((SettingEntry)se);
         }
 
         public string GetSettingsFileLocation(bool pathOnly)

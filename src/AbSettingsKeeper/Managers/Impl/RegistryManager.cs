@@ -65,7 +65,7 @@ namespace AbSettingsKeeper.Managers.Impl
 
         public bool RemoveEntry(ISettingEntry se)
         {
-            throw new NotImplementedException();
+            return this.RemoveEntry((SettingEntry)se);
         }
 
         public string GetSettingsFileLocation(Boolean pathOnly)
