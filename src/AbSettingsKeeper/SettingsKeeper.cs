@@ -179,7 +179,7 @@ namespace AbSettingsKeeper
             }
             if (typeof(T) == typeof(long))
             {
-                var res = this.GetValue(key, (float)(long)Convert.ChangeType(defaultValue, typeof(long)));
+                var res = this.GetValue(key, (double)(long)Convert.ChangeType(defaultValue, typeof(long)));
                 return (T)Convert.ChangeType(res, typeof(T));
             }
             if (typeof(T) == typeof(float))
