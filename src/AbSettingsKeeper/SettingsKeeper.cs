@@ -276,12 +276,16 @@ namespace AbSettingsKeeper
 
         public static bool RemoveSettingsFile(ManagerType type, String appName)
         {
-            return ManagerFactory.CreateManager(type, appName).RemoveSettingsFile(appName);
+            IManager manager = ManagerFactory.CreateManager(type, appName);
+            manager.Init(appName, (SettingsKeeper)null);
+            return manager.RemoveSettingsFile(appName);
         }
 
         public static bool CreateNewSettingsFile(ManagerType type, String appName, Boolean overwriteExistingFile)
         {
-            return ManagerFactory.CreateManager(type, appName).CreateNewSettingsFile(appName, overwriteExistingFile);
+            IManager manager = ManagerFactory.CreateManager(type, appName);
+            manager.Init(appName, (SettingsKeeper)null);
+            return manager.CreateNewSettingsFile(appName, overwriteExistingFile);
         }
 
         #endregion Static methods
