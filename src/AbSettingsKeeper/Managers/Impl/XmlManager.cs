@@ -247,7 +247,7 @@ namespace AbSettingsKeeper.Managers.Impl
             }
             if (!folder.EndsWith(@"\"))
             {
-                folder += @"\";
+                folder += Path.DirectorySeparatorChar;
             }
 
             return folder;
@@ -266,7 +266,7 @@ namespace AbSettingsKeeper.Managers.Impl
             }
             if (!folder.EndsWith(@"\"))
             {
-                folder += @"\";
+                folder += Path.DirectorySeparatorChar;
             }
 
             return folder;
@@ -284,7 +284,7 @@ namespace AbSettingsKeeper.Managers.Impl
 
         private String getFolderName()
         {
-            return this.appDataFolder + @"Obrotia\" + this.applicationName + @"\";
+            return this.appDataFolder + "Obrotia" + Path.DirectorySeparatorChar + this.applicationName + Path.DirectorySeparatorChar;
         }
 
         private Boolean initFolderIfNecessary()
@@ -295,7 +295,7 @@ namespace AbSettingsKeeper.Managers.Impl
             {
                 Directory.CreateDirectory(fullPath);
             }
-            fullPath = fullPath + "\\" + this.applicationName;
+            fullPath = fullPath + Path.DirectorySeparatorChar + this.applicationName;
             if (!Directory.Exists(fullPath))
             {
                 Directory.CreateDirectory(fullPath);
