@@ -10,7 +10,7 @@ using AbSettingsKeeper.Interfaces;
 
 namespace AbSettingsKeeper
 {
-    public class SettingsKeeper : IKeyValueStore<SettingEntry>, IValueReader
+    public class SettingsKeeper : IKeyValueStore<SettingEntry>
     {
         public const string COMPANY_NAME = "Obrotia";
 
