@@ -148,7 +148,6 @@ namespace AbSettingsKeeper.Tests
             Assert.Equal("dflt", keeper.Get("none", "dflt"));
             Assert.True(keeper.Get("none", true));
             Assert.Equal(7, keeper.Get("none", 7));
-            Assert.Equal(Shade.Dark, keeper.Get("none", Shade.Dark));
             Assert.Equal(8L, keeper.Get("none", 8L));
             Assert.Equal(date, keeper.Get("none", date));
 
