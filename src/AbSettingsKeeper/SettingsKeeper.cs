@@ -100,7 +100,7 @@ namespace AbSettingsKeeper
             }
             if (typeof(T) == typeof(long))
             {
-                return SetEntry(key, (value as long?).Value);
+                return SetEntry(key, (value as long?).Value.ToString());
             }
             if (typeof(T) == typeof(float))
             {
@@ -179,7 +179,7 @@ namespace AbSettingsKeeper
             }
             if (typeof(T) == typeof(long))
             {
-                var res = this.GetValue(key, (double)(long)Convert.ChangeType(defaultValue, typeof(long)));
+                var res = this.GetValue(key, (long)Convert.ChangeType(defaultValue, typeof(long)));
                 return (T)Convert.ChangeType(res, typeof(T));
             }
             if (typeof(T) == typeof(float))
@@ -416,6 +416,16 @@ namespace AbSettingsKeeper
             int res;
             SettingEntry entry = GetEntry(key);
             if (entry != null && int.TryParse(entry.Value, out res))
+                return res;
+            else
+                return defaultValue;
+        }
+
+        public long GetValue(string key, long defaultValue)
+        {
+            long res;
+            SettingEntry entry = GetEntry(key);
+            if (entry != null && long.TryParse(entry.Value, out res))
                 return res;
             else
                 return defaultValue;

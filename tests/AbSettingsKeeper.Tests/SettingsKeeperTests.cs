@@ -124,7 +124,7 @@ namespace AbSettingsKeeper.Tests
             keeper.Set("b", true);
             keeper.Set("i", -42);
             keeper.Set("e", Shade.Dark);
-            keeper.Set("l", 123456789012L);
+            keeper.Set("l", 636123456789012345L);
             keeper.Set("f", 1.25f);
             keeper.Set("d", 3.5);
             keeper.Set("t", date);
@@ -134,7 +134,7 @@ namespace AbSettingsKeeper.Tests
             Assert.True(again.Get("b", false));
             Assert.Equal(-42, again.Get("i", 0));
             Assert.Equal(Shade.Dark, again.Get("e", Shade.Light));
-            Assert.Equal(123456789012L, again.Get("l", 0L));
+            Assert.Equal(636123456789012345L, again.Get("l", 0L));
             Assert.Equal(1.25f, again.Get("f", 0f));
             Assert.Equal(3.5, again.Get("d", 0.0));
             Assert.Equal(date, again.Get("t", DateTime.MinValue));
