@@ -242,7 +242,7 @@ namespace AbSettingsKeeper
 
         public bool SetEntry(string key, double value)
         {
-            return SetEntry(key, value.ToString());
+            return SetEntry(key, value.ToString("R"));
         }
 
         public bool SetEntry(string key, DateTime value)
@@ -257,7 +257,7 @@ namespace AbSettingsKeeper
 
         public bool SetEntry(string key, string category, double value)
         {
-            return SetEntry(key, category, value.ToString());
+            return SetEntry(key, category, value.ToString("R"));
         }
 
         public bool ClearAllEntries()

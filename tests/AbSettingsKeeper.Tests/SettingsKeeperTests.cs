@@ -126,7 +126,7 @@ namespace AbSettingsKeeper.Tests
             keeper.Set("e", Shade.Dark);
             keeper.Set("l", 636123456789012345L);
             keeper.Set("f", 1.25f);
-            keeper.Set("d", 3.5);
+            keeper.Set("d", Math.PI);
             keeper.Set("t", date);
 
             var again = new SettingsKeeper(ManagerType.MANAGER_TYPE_XML, app);
@@ -136,7 +136,7 @@ namespace AbSettingsKeeper.Tests
             Assert.Equal(Shade.Dark, again.Get("e", Shade.Light));
             Assert.Equal(636123456789012345L, again.Get("l", 0L));
             Assert.Equal(1.25f, again.Get("f", 0f));
-            Assert.Equal(3.5, again.Get("d", 0.0));
+            Assert.Equal(Math.PI, again.Get("d", 0.0));
             Assert.Equal(date, again.Get("t", DateTime.MinValue));
         }
 
