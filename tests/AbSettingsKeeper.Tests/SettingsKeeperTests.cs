@@ -101,7 +101,7 @@ namespace AbSettingsKeeper.Tests
         [Fact]
         public void RegistryStore_ReadsBackTextDateAndCategory()
         {
-            var date = new DateTime(2026, 3, 4, 5, 6, 7);
+            var date = new DateTime(2026, 3, 4, 5, 6, 7, 890);
             var keeper = new SettingsKeeper(ManagerType.MANAGER_TYPE_REGISTRY, app);
             keeper.SetEntry("name", "Ada");
             keeper.SetEntry("born", date);

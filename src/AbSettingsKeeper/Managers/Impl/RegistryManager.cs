@@ -120,7 +120,7 @@ namespace AbSettingsKeeper.Managers.Impl
                         subKey.SetValue(se.Key + TEXT_VALUE_EXTENSION, se.Value);
 
                     if (se.DateValue != null)
-                        subKey.SetValue(se.Key + DATE_VALUE_EXTENSION, se.DateValue.ToString());
+                        subKey.SetValue(se.Key + DATE_VALUE_EXTENSION, se.DateValue.Value.ToString("o"));
 
                     if (se.Category != null && se.Category.Length > 0)
                         subKey.SetValue(se.Key + CATEGORY_EXTENSION, se.Category);
@@ -194,7 +194,7 @@ namespace AbSettingsKeeper.Managers.Impl
                             {
                                 try
                                 {
-                                    swp.DateValue = DateTime.Parse((String)subKey.GetValue(s));
+                                    swp.DateValue = DateTime.Parse((String)subKey.GetValue(s), null, System.Globalization.DateTimeStyles.RoundtripKind);
                                 }
                                 catch (Exception e)
                                 {
