@@ -3,27 +3,27 @@ using System.Collections.Generic;
 
 namespace AbSettingsKeeper.Interfaces
 {
-    public interface IKeyValueStore<ISettingEntry>
+    public interface IKeyValueStore<E> where E : ISettingEntry
     {
         #region String values
 
         // Fetch methods
-        ISettingEntry GetEntry(String key);
-        ISettingEntry GetEntry(String key, String category);
+        E GetEntry(String key);
+        E GetEntry(String key, String category);
         /// <summary>
         /// retrievel all settings whose key strings start with a certain prefix
         /// </summary>
         /// <param name="prefix">the prefix wanted, null for all</param>
         /// <returns>A list of setting entries</returns>
-        List<ISettingEntry> GetEntriesThatStartWith(String pattern);
-        List<ISettingEntry> GetEntriesThatStartWith(String pattern, String category);
-        List<ISettingEntry> GetAllEntries();
-        List<ISettingEntry> GetAllEntries(String category);
+        List<E> GetEntriesThatStartWith(String pattern);
+        List<E> GetEntriesThatStartWith(String pattern, String category);
+        List<E> GetAllEntries();
+        List<E> GetAllEntries(String category);
 
         // Store methods
         Boolean SetEntry(String key, String value);
         Boolean SetEntry(String key, String category, String value);
-        Boolean SetEntry(ISettingEntry se);
+        Boolean SetEntry(E se);
 
         // Clear methods
         /// <summary>
@@ -32,7 +32,7 @@ namespace AbSettingsKeeper.Interfaces
         /// <param name="key">remove the entry associated to this key</param>
         /// <returns>true if entry was previously stored, false if it was not</returns>
         Boolean RemoveEntry(String key);
-        Boolean RemoveEntry(ISettingEntry se);
+        Boolean RemoveEntry(E se);
         Boolean ClearAllEntries();
 
         #endregion String values
