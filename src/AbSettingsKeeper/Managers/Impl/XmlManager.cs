@@ -97,7 +97,7 @@ namespace AbSettingsKeeper.Managers.Impl
 
         public List<SettingEntry> GetEntriesThatStartWith(String pattern, String category)
         {
-            List<SettingEntry> return2 = new List<SettingEntry>();
+            List<SettingEntry> matches = new List<SettingEntry>();
             foreach (SettingEntry se in this.entries)
             {
                 if (se.Key == null)
@@ -108,16 +108,16 @@ namespace AbSettingsKeeper.Managers.Impl
                 {
                     if (pattern == null || se.Key.StartsWith(pattern))
                     {
-                        return2.Add(se);
+                        matches.Add(se);
                         continue;
                     }
                 }
                 else if (se.Category != null && se.Category.Equals(category) && (pattern == null || se.Key.StartsWith(pattern)))
                 {
-                    return2.Add(se);
+                    matches.Add(se);
                 }
             }
-            return return2;
+            return matches;
         }
 
         public List<SettingEntry> GetAllEntries(String category)
@@ -201,16 +201,16 @@ namespace AbSettingsKeeper.Managers.Impl
 
         private Boolean Save()
         {
-            Exception exD = null;
+            Exception lastException = null;
             for (Int32 i = 0; i < 4; i++)
             {
                 try
                 {
                     return SerializationHelper.Serialize(this.entries, this.getFileName());
                 }
-                catch (Exception e1)
+                catch (Exception e)
                 {
-                    exD = e1;
+                    lastException = e;
                     ThreadPool.QueueUserWorkItem(delegate(Object state)
                     {
                         Thread.Sleep(2000);
@@ -220,7 +220,7 @@ namespace AbSettingsKeeper.Managers.Impl
                         }
                         catch (Exception)
                         {
-                            logger.Error("Error when saving setting values (tried once more): " + exD, exD);
+                            logger.Error("Error when saving setting values (tried once more): " + lastException, lastException);
                         }
 
                     });
@@ -229,7 +229,7 @@ namespace AbSettingsKeeper.Managers.Impl
 
             }
             //only if we reach this point there was an error
-            logger.Error("Error when saving setting values: " + exD, exD);
+            logger.Error("Error when saving setting values: " + lastException, lastException);
             return false;
         }
 
