@@ -214,9 +214,9 @@ namespace AbSettingsKeeper
                     {
                         if (File.Exists(path))
                         {
-                            using (var myWriter = new FileStream(path, FileMode.OpenOrCreate))
+                            using (var myReader = new FileStream(path, FileMode.OpenOrCreate))
                             {
-                                return (T)myXmlSerializerObj.Deserialize(myWriter);
+                                return (T)myXmlSerializerObj.Deserialize(myReader);
                             }
                         }
                         throw new ApplicationException("File " + path + "for serializable type " + typeof(T).Name + " does not exist.");
@@ -454,7 +454,7 @@ namespace AbSettingsKeeper
         public bool GetValue(string key, bool defaultValue)
         {
             SettingEntry entry = GetEntry(key);
-            return entry == null ? defaultValue : (entry.Value == "1" ? true : false);
+            return entry == null ? defaultValue : entry.Value == "1";
         }
 
         public string GetValue(string key, string defaultValue)
