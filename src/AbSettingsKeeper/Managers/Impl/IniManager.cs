@@ -208,8 +208,7 @@ namespace AbSettingsKeeper.Managers.Impl
                 try
                 {
                     // Save the serializable class/struct to the file
-                    var res = SerializationHelper.Serialize(this.entries, GetFileName());
-                    return res;
+                    return SerializationHelper.Serialize(this.entries, GetFileName());
                 }
                 catch (Exception e)
                 {

@@ -23,7 +23,7 @@ namespace AbSettingsKeeper.Managers.Impl
 
         #region Interface IManager Implementation
 
-        public Boolean Init(String appName, SettingsKeeper instance, Boolean userLocalAppdata = true)
+        public Boolean Init(String appName, SettingsKeeper instance, Boolean useLocalAppdata = true)
         {
             this.applicationName = appName;
             this.keyname = "Software\\Obrotia\\" + this.applicationName;
@@ -240,7 +240,6 @@ namespace AbSettingsKeeper.Managers.Impl
             {
                 return s;
             }
-            String res = "";
             if (s.EndsWith(TEXT_VALUE_EXTENSION))
             {
                 return s.Substring(0, s.Length - TEXT_VALUE_EXTENSION.Length);
@@ -253,7 +252,7 @@ namespace AbSettingsKeeper.Managers.Impl
             {
                 return s.Substring(0, s.Length - CATEGORY_EXTENSION.Length);
             }
-            return res;
+            return "";
         }
         #endregion Private methods
     }
