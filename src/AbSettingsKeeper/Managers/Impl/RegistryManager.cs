@@ -26,7 +26,7 @@ namespace AbSettingsKeeper.Managers.Impl
         public Boolean Init(String appName, SettingsKeeper instance, Boolean useLocalAppdata = true)
         {
             this.applicationName = appName;
-            this.keyname = "Software\\Obrotia\\" + this.applicationName;
+            this.keyname = "Software\\" + SettingsKeeper.COMPANY_NAME + "\\" + this.applicationName;
             if (Registry.CurrentUser.OpenSubKey(keyname) == null)
             {
                 Registry.CurrentUser.CreateSubKey(keyname);

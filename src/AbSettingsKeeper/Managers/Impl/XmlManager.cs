@@ -284,13 +284,13 @@ namespace AbSettingsKeeper.Managers.Impl
 
         private String getFolderName()
         {
-            return this.appDataFolder + "Obrotia" + Path.DirectorySeparatorChar + this.applicationName + Path.DirectorySeparatorChar;
+            return this.appDataFolder + SettingsKeeper.COMPANY_NAME + Path.DirectorySeparatorChar + this.applicationName + Path.DirectorySeparatorChar;
         }
 
         private Boolean initFolderIfNecessary()
         {
             String fullPath = this.appDataFolder;
-            fullPath += "Obrotia";
+            fullPath += SettingsKeeper.COMPANY_NAME;
             if (!Directory.Exists(fullPath))
             {
                 Directory.CreateDirectory(fullPath);
