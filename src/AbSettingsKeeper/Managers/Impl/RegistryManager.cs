@@ -151,8 +151,8 @@ namespace AbSettingsKeeper.Managers.Impl
         public List<SettingEntry> GetEntriesThatStartWith(string pattern, string category)
         {
             List<SettingEntry> entries = new List<SettingEntry>();
-            List<SettingEntry> swp = GetAllEntries(category);
-            foreach (SettingEntry entry in swp)
+            List<SettingEntry> all = GetAllEntries(category);
+            foreach (SettingEntry entry in all)
             {
                 if (entry.Key.StartsWith(pattern))
                     entries.Add(entry);
@@ -181,20 +181,20 @@ namespace AbSettingsKeeper.Managers.Impl
                                 se.Key = key;
                                 entryMap.Add(key, se);
                             }
-                            SettingEntry swp = entryMap[key];
+                            SettingEntry entry = entryMap[key];
                             if (s.EndsWith(TEXT_VALUE_EXTENSION))
                             {
-                                swp.Value = (String)subKey.GetValue(s);
+                                entry.Value = (String)subKey.GetValue(s);
                             }
                             else if (s.EndsWith(CATEGORY_EXTENSION))
                             {
-                                swp.Category = (String)subKey.GetValue(s);
+                                entry.Category = (String)subKey.GetValue(s);
                             }
                             else
                             {
                                 try
                                 {
-                                    swp.DateValue = DateTime.Parse((String)subKey.GetValue(s), null, System.Globalization.DateTimeStyles.RoundtripKind);
+                                    entry.DateValue = DateTime.Parse((String)subKey.GetValue(s), null, System.Globalization.DateTimeStyles.RoundtripKind);
                                 }
                                 catch (Exception e)
                                 {
@@ -208,15 +208,15 @@ namespace AbSettingsKeeper.Managers.Impl
             entries.AddRange(entryMap.Values);
             if (category != null && category.Length > 0)
             {
-                List<SettingEntry> swp = new List<SettingEntry>();
+                List<SettingEntry> inCategory = new List<SettingEntry>();
                 foreach (SettingEntry se in entries)
                 {
                     if (se.Category != null && se.Category.Equals(category))
                     {
-                        swp.Add(se);
+                        inCategory.Add(se);
                     }
                 }
-                entries = swp;
+                entries = inCategory;
             }
             return entries;
         }
